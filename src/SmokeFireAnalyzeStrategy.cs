@@ -109,10 +109,11 @@ namespace SmokeFireAnalyze
             }
             
             //1、当前分析任务结束
-            if (frameAnalyzeIndex > frameAnalyzeCount)
+            if (frameAnalyzeIndex >= frameAnalyzeCount)
             {
                 isAnalyzing = false;
                 frameAnalyzeIndex = 0;
+                frameAlarmCount = 0;
                 frameAlarm.Dispose();
                 frameAlarm = null;
 
