@@ -42,7 +42,8 @@ namespace Tests
         {
             Thread task = new Thread(strategy.SyncAnalyzeStrategy) { IsBackground = true };
             task.Start();
-            for (fed = 0; task.IsAlive && fed < 100000; fed++)
+            DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+            for (fed = 0; task.IsAlive && DateTime.UtcNow < deadline; fed++)
                 strategy.InputVideoStream(frame, width, height);
             Assert.True(task.Join(1000), "SyncAnalyzeStrategy did not return");
         }
