@@ -11,8 +11,7 @@ namespace SmokeFireAnalyze
         {
             // Random demo detector: Next(100) yields 0..99, so values 0..90 (91 of 100) report
             // nothing and only 9 in 100 frames report regions.
-            bool flag = r.Next(100) <= 90;
-            if (flag == false)
+            if (r.Next(100) > 90)
             {
                 int count = r.Next(1, 6);
                 region = new Rectangle[count];
